@@ -177,6 +177,10 @@ namespace VelbeMex
         [DllImport("user32.dll")]
         private static extern bool UnregisterDeviceNotification(IntPtr handle);
 
+        [DllImport("wtsapi32.dll", SetLastError = true)]
+        private static extern bool WTSRegisterSessionNotification(IntPtr hWnd, int dwFlags);
+        private const int NOTIFY_FOR_THIS_SESSION = 0;
+
         //Filter Driver Installer methods
 
         [DllImport("ValroBexFilterDrvUtil.dll")]
@@ -412,6 +416,7 @@ namespace VelbeMex
             Microsoft.Win32.SystemEvents.DisplaySettingsChanged += new EventHandler(SystemEvents_DisplaySettingsChanged);
 
             rm = new System.Resources.ResourceManager("VelbeMex.Properties.Resources", Assembly.GetExecutingAssembly());
+            Title = rm.GetString("IDS_TRUCONNECT_APP_NAME");
 
             // NOTE: ORDER OF EXECUTION IS VERY IMP DURING A2DP HID CONNECTED EVENT RX..,
             // DONT CHANGE THE APP LAUNCH ORDER ..
@@ -439,6 +444,7 @@ namespace VelbeMex
             InitializeTrayNotification();
             MetroUINotificationToast NotifApplication = new MetroUINotificationToast();
             NotifApplication.TryCreateShortcut(Assembly.GetEntryAssembly().Location);
+            m_bIsShowPinTaskbarDialog = isShowPinTaskbarDialog();
 
             // The handler only records whether the session is ending for shutdown or sign-out;
             // window_Closing reads those flags to skip its confirmation.
@@ -1036,6 +1042,7 @@ namespace VelbeMex
                 windowHandle = source.Handle;
                 source.AddHook(this.WndProc);
                 RegisterBluetoothDeviceNotification(windowHandle);
+                WTSRegisterSessionNotification(windowHandle, NOTIFY_FOR_THIS_SESSION);
             }
 
             //Add Title bar to move it above

@@ -30,9 +30,11 @@ namespace VelbeMex
             if (processes.Length > 1)
             {
                 // The list also contains this process, whose main window does not exist yet at
-                // this point.
+                // this point; it is skipped.
                 foreach (Process process in processes)
                 {
+                    if (process.Id == Process.GetCurrentProcess().Id)
+                        continue;
                     IntPtr windowHandle = process.MainWindowHandle;
                     // Minimized windows are restored before being brought forward. WM_UISHOW is
                     // sent after a restore and WM_UIALREADYSHOW otherwise.
@@ -51,6 +53,8 @@ namespace VelbeMex
                 //:: Exit application.
                 Application.Current.Shutdown();
             }
+            foreach (Process process in processes)
+                process.Dispose();
         }
     }
 }

@@ -651,7 +651,7 @@ namespace VelbeMex
         {
             try
             {
-                Process[] process = Process.GetProcessesByName("TruConnect");
+                Process[] process = Process.GetProcessesByName("ValroBex_HIDDevUtility");
                 foreach (Process proc in process)
                 {
                     proc.Kill();
@@ -1676,14 +1676,13 @@ namespace VelbeMex
                 }
                 else if (6 == os64BitProcess) // if the process platform is 64-bit
                 {
-                    // Environment.CurrentDirectory is the process working directory, which need
-                    // not be the folder of the executable; the drivers folder is looked up
-                    // relative to it.
-                    installerProcess.StartInfo.WorkingDirectory = System.Environment.CurrentDirectory + @"\drivers\x64";
+                    // The drivers folder lies beside the executable, whatever the process
+                    // working directory is.
+                    installerProcess.StartInfo.WorkingDirectory = System.IO.Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + @"\drivers\x64";
                 }
                 else // if the process platform is 32-bit
                 {
-                    installerProcess.StartInfo.WorkingDirectory = System.Environment.CurrentDirectory + @"\drivers\x86";
+                    installerProcess.StartInfo.WorkingDirectory = System.IO.Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + @"\drivers\x86";
                 }
 
                 installerProcess.StartInfo.CreateNoWindow = true;
@@ -1898,6 +1897,7 @@ namespace VelbeMex
                 }
                 else
                 {
+                    btHandle.Dispose();
                     return 2;
                 }
             }
@@ -3368,8 +3368,8 @@ namespace VelbeMex
                             FileLogger.WriteTraceInfo(4, "setting REGISTRY_DEVICE_ADDRESS to " + deviceAddressToStore, "CheckAndStorePairedDeviceAddress");
                             key.SetValue("DEVICE_ADDRESS", deviceAddressToStore, Microsoft.Win32.RegistryValueKind.String);
                             returnAddress = (String)key.GetValue("DEVICE_ADDRESS");
-                            key.Close();
                         }
+                        key.Close();
                     }
                     else
                     {

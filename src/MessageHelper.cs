@@ -66,10 +66,13 @@ namespace VelbeMex
             public IntPtr lpData;
         }
 
+        // The same layout as the receivers' MESSAGE_INFO: WM_COPYDATA copies only the cbData
+        // bytes, so the text travels inline and not as a pointer.
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
         public struct MESSAGE_INFO
         {
             public int mMessageID;
-            [MarshalAs(UnmanagedType.LPStr)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
             public String lpData;
         }
 
@@ -84,6 +87,7 @@ namespace VelbeMex
                 MessageHelper.MESSAGE_INFO info = new MessageHelper.MESSAGE_INFO();
 
                 info.mMessageID = aMessageID;
+                info.lpData = msg;
                 // Freeing right after SendMessage works because SendMessage waits until the
                 // receiver has handled WM_COPYDATA. The receiver must copy anything it wants to
                 // keep.
@@ -95,8 +99,7 @@ namespace VelbeMex
                 // The message ID travels twice, in dwData and in mMessageID.
                 cds.dwData = (IntPtr)aMessageID;
                 cds.lpData = dataptr;
-                // The struct size, e.g. 4-byte int + 4 padding + 8-byte pointer = 16 bytes in a
-                // 64-bit process, or 8 bytes in a 32-bit one.
+                // The struct size: a 4-byte int + 128 Unicode characters = 260 bytes.
                 cds.cbData = Marshal.SizeOf(typeof(MessageHelper.MESSAGE_INFO));
 
                 result = SendMessage(hWnd, AppConst.WM_COPYDATA, wParam, ref cds);
@@ -145,6 +148,7 @@ namespace VelbeMex
             // Zero when the process has no main window. GetProcessById throws if no process has
             // that ID.
             int hwnd = p.MainWindowHandle.ToInt32();
+            p.Dispose();
 
             return hwnd;
         }
